@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Xunit;
 
 namespace SMDBSupport.Tests
@@ -15,6 +16,26 @@ namespace SMDBSupport.Tests
 	  Assert.Equal(new Guid("96E1DB95-AD20-49AB-A113-F7C53F937E5C"), SMInstanceStorage.AppGuid);
 	  Assert.Equal(new Guid("11188FD8-6DA1-4C70-85EF-A00A7411BCF7"), SMInstanceStorage.AssemblyGuid);
 	  Assert.NotEqual(SMInstanceStorage.AppGuid, SMInstanceStorage.AssemblyGuid);
+	}
+
+	[Fact]
+	public void DataFoldersAreCreatedInsideTheirSpecialFolders()
+	{
+	  string sGuid = SMInstanceStorage.AppGuid.ToString("B").ToUpper();
+	  (Environment.SpecialFolder, Func<string>)[] aFolders =
+	  {
+		(Environment.SpecialFolder.LocalApplicationData, () => SMInstanceStorage.UserDataFolder),
+		(Environment.SpecialFolder.ApplicationData, () => SMInstanceStorage.UserRoamingDataFolder),
+		(Environment.SpecialFolder.CommonApplicationData, () => SMInstanceStorage.AllUsersDataFolder)
+	  };
+	  foreach ((Environment.SpecialFolder folder, Func<string> getFolder) in aFolders)
+	  {
+		string sExpected = Path.Combine(Environment.GetFolderPath(folder), sGuid) + Path.DirectorySeparatorChar;
+		if (Directory.Exists(sExpected))
+		  Directory.Delete(sExpected, true);
+		Assert.Equal(sExpected, getFolder());
+		Assert.True(Directory.Exists(sExpected));
+	  }
 	}
 
 	[Fact]

@@ -46,7 +46,7 @@ namespace SMDBSupport
 	  {
 		Guid guid = AppGuid;
 		string sBaseDir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-		string sDataPath = $"{sBaseDir}\\{guid.ToString("B").ToUpper()}\\";
+		string sDataPath = Path.Combine(sBaseDir, guid.ToString("B").ToUpper()) + Path.DirectorySeparatorChar;
 		return CheckDir(sDataPath);
 	  }
 	}
@@ -57,7 +57,7 @@ namespace SMDBSupport
 	  {
 		Guid guid = AppGuid;
 		string sBaseDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-		string sDataPath = $"{sBaseDir}\\{guid.ToString("B").ToUpper()}\\";
+		string sDataPath = Path.Combine(sBaseDir, guid.ToString("B").ToUpper()) + Path.DirectorySeparatorChar;
 		return CheckDir(sDataPath);
 	  }
 	}
@@ -68,7 +68,7 @@ namespace SMDBSupport
 	  {
 		Guid guid = AppGuid;
 		string sBaseDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-		string sDataPath = $"{sBaseDir}\\{guid.ToString("B").ToUpper()}\\";
+		string sDataPath = Path.Combine(sBaseDir, guid.ToString("B").ToUpper()) + Path.DirectorySeparatorChar;
 		return CheckDir(sDataPath);
 	  }
 	}
@@ -92,7 +92,7 @@ namespace SMDBSupport
 	  assemblyGuid = AssemblyGuid.ToString("B").ToUpper();
 	  strConnectFormat = "None assigned";
 	  string sBaseDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), assemblyGuid);
-	  strDataPath = $"{sBaseDir}\\InstanceStorage.dat";
+	  strDataPath = Path.Combine(sBaseDir, "InstanceStorage.dat");
 	  if (!Directory.Exists(sBaseDir))
 	  {
 		Directory.CreateDirectory(sBaseDir);
