@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Loader;
 using Xunit;
 
 namespace SMDBSupport.Tests
@@ -36,6 +37,27 @@ namespace SMDBSupport.Tests
 		Assert.Equal(sExpected, getFolder());
 		Assert.True(Directory.Exists(sExpected));
 	  }
+	}
+
+	[Fact]
+	public void ConnectionStringIsStoredAsTemplateAndLoadedAtStart()
+	{
+	  SMInstanceStorage.SaveAllInstanceData(new Dictionary<string, string>());
+	  SMInstanceStorage.SetInstanceConnectionString("Server=h;Database=Sales;", "Sales");
+	  Assert.Equal("Server=h;Database=Stock;", SMInstanceStorage.GetInstanceConnectionString("Stock"));
+	  Assert.Equal("Server=h;Database={0};", SMInstanceStorage.ReadInstanceData("Connection"));
+	  Type nextStart = new AssemblyLoadContext(null).LoadFromAssemblyPath(typeof(SMInstanceStorage).Assembly.Location).GetType(typeof(SMInstanceStorage).FullName);
+	  Assert.Equal("Server=h;Database=Stock;", nextStart.GetMethod("GetInstanceConnectionString").Invoke(null, new object[] { "Stock" }));
+	}
+
+	[Fact]
+	public void OneTaggedValueIsAddedReplacedAndRead()
+	{
+	  SMInstanceStorage.SaveAllInstanceData(new Dictionary<string, string>());
+	  SMInstanceStorage.SaveInstanceData("Theme", "Light");
+	  SMInstanceStorage.SaveInstanceData("Theme", "Dark=1");
+	  Assert.Equal("Dark=1", SMInstanceStorage.ReadInstanceData("Theme"));
+	  Assert.Null(SMInstanceStorage.ReadInstanceData("Missing"));
 	}
 
 	[Fact]

@@ -208,10 +208,11 @@ namespace SMDBSupport
 		if (asParts.Length == 2 && asParts[0] == storeageClass)
 		{
 		  sDataLines[i] = String.Join("=", asParts[0], value);
-		  break;
+		  File.WriteAllLines(strDataPath, sDataLines);
+		  return;
 		}
 	  }
-	  File.WriteAllLines(strDataPath, sDataLines);
+	  File.AppendAllLines(strDataPath, new[] { String.Join("=", storeageClass, value) });
 	}
 
 	public static void SaveAllInstanceData(Dictionary<string, string> storageData)
