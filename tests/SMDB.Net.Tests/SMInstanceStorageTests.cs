@@ -48,6 +48,8 @@ namespace SMDBSupport.Tests
 	  Assert.Equal("Server=h;Database={0};", SMInstanceStorage.ReadInstanceData("Connection"));
 	  Type nextStart = new AssemblyLoadContext(null).LoadFromAssemblyPath(typeof(SMInstanceStorage).Assembly.Location).GetType(typeof(SMInstanceStorage).FullName);
 	  Assert.Equal("Server=h;Database=Stock;", nextStart.GetMethod("GetInstanceConnectionString").Invoke(null, new object[] { "Stock" }));
+	  SMInstanceStorage.SetInstanceConnectionString("Driver={x};Pwd={a}b};Database=Sales;", "Sales");
+	  Assert.Equal("Driver={x};Pwd={a}b};Database=Stock;", SMInstanceStorage.GetInstanceConnectionString("Stock"));
 	}
 
 	[Fact]

@@ -131,7 +131,7 @@ namespace SMDBSupport
 	/// </summary>
 	public static void SetInstanceConnectionString(string connectionString, string databaseName)
 	{
-	  strConnectFormat = connectionString.Replace(databaseName, "{0}");
+	  strConnectFormat = connectionString.Replace("{", "{{").Replace("}", "}}").Replace(databaseName, "{0}");
 	  SaveInstanceData(scConnect, strConnectFormat);
 	}
 
