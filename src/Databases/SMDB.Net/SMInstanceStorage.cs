@@ -44,9 +44,8 @@ namespace SMDBSupport
 	{
 	  get
 	  {
-		Guid guid = AppGuid;
 		string sBaseDir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-		string sDataPath = Path.Combine(sBaseDir, guid.ToString("B").ToUpper()) + Path.DirectorySeparatorChar;
+		string sDataPath = Path.Combine(sBaseDir, AppGuid.ToString("B").ToUpper()) + Path.DirectorySeparatorChar;
 		return CheckDir(sDataPath);
 	  }
 	}
@@ -55,9 +54,8 @@ namespace SMDBSupport
 	{
 	  get
 	  {
-		Guid guid = AppGuid;
 		string sBaseDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-		string sDataPath = Path.Combine(sBaseDir, guid.ToString("B").ToUpper()) + Path.DirectorySeparatorChar;
+		string sDataPath = Path.Combine(sBaseDir, AppGuid.ToString("B").ToUpper()) + Path.DirectorySeparatorChar;
 		return CheckDir(sDataPath);
 	  }
 	}
@@ -66,9 +64,8 @@ namespace SMDBSupport
 	{
 	  get
 	  {
-		Guid guid = AppGuid;
 		string sBaseDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-		string sDataPath = Path.Combine(sBaseDir, guid.ToString("B").ToUpper()) + Path.DirectorySeparatorChar;
+		string sDataPath = Path.Combine(sBaseDir, AppGuid.ToString("B").ToUpper()) + Path.DirectorySeparatorChar;
 		return CheckDir(sDataPath);
 	  }
 	}
