@@ -184,8 +184,7 @@ namespace SMDBSupport
 		  string[] sKeyVal = GetParts(line);
 		  if (sKeyVal.Length == 2)
 		  {
-			int idx = Array.IndexOf(storageClasses, sKeyVal[0]);
-			if (idx >= 0)
+			if (Array.IndexOf(storageClasses, sKeyVal[0]) >= 0)
 			  reader.Add(sKeyVal[0], sKeyVal[1]);
 		  }
 		}
